@@ -12,7 +12,6 @@ using System.Threading;
 using Microsoft.Exchange.WebServices.Autodiscover;
 using Microsoft.Exchange.WebServices.Data;
 using log4net;
-using ProgressUpdate;
 
 namespace FenvoDor
 {

@@ -210,6 +210,64 @@ namespace FenvoDor
         }
 
         /// <summary>
+        /// Removes the contact named first in the CSV contact list from every user in the users
+        /// CSV. It follows the same steps as the append operation.
+        /// </summary>
+        public static bool DeleteContactCsv(BackgroundWorker worker, DoWorkEventArgs e, string contactListFullPath, string usersFullPath)
+        {
+            string dir;
+            try
+            {
+                dir = Path.GetDirectoryName(usersFullPath);
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Exception getting directory name of the users file path: " + ex.TargetSite + "\n", ex);
+                return false;
+            }
+
+            if (!Common(worker, e, dir))
+                return false;
+
+            var timingsDictionary = new Dictionary<string, TimeSpan>();
+            if (worker.CancellationPending)
+            {
+                e.Cancel = true;
+                return false;
+            }
+
+            timingsDictionary = CsvDelete(worker, e, contactListFullPath, usersFullPath, dir);
+
+            if (System.Configuration.ConfigurationManager.AppSettings["EnableEmail"].ToUpperInvariant() == "TRUE")
+            {
+                Email.SendEmailNotification(ProgressUpdateControl.ProgressUpdate.Errors);
+            }
+
+            using (var file = new StreamWriter(new FileStream("logs\\noEmails.txt", FileMode.OpenOrCreate)))
+            {
+                foreach (var item in NoEmails)
+                {
+                    file.WriteLine(item);
+                }
+            }
+
+            if (timingsDictionary.Keys.Count > 0)
+            {
+                using (var timingsFile = new StreamWriter(new FileStream("logs\\timings.txt", FileMode.OpenOrCreate)))
+                {
+                    timingsFile.WriteLine("Total Entries =" + timingsDictionary.Keys.Count);
+                    timingsFile.WriteLine("Total Time =" + timingsDictionary.Values.Sum(t => (decimal)t.TotalSeconds) + " seconds");
+                    timingsFile.WriteLine("Average Time =" + (timingsDictionary.Values.Sum(t => (decimal)t.TotalSeconds) / timingsDictionary.Keys.Count) + " seconds");
+                    foreach (var kv in timingsDictionary)
+                    {
+                        timingsFile.WriteLine("{0} - {1}", kv.Key, kv.Value);
+                    }
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
         /// Shared preflight for all operations, run in this order: check for cancel, check the
         /// Exchange connection, load the licence count, count the trial run, then create the output
         /// folders. Each failing step returns false before any folder is created.
@@ -279,6 +337,15 @@ namespace FenvoDor
         {
             List<User> users = GetUserListCsvAdapter(worker, e, userPath, dirPath);
             var timingsDictionary = Engine.DeleteAll(worker, e, users, dirPath);
+            return timingsDictionary;
+        }
+
+        public static Dictionary<string, TimeSpan> CsvDelete(BackgroundWorker worker, DoWorkEventArgs e, string contactListPath, string usersPath, string dirPath)
+        {
+            User contactList = GetBuddyListCsvAdapter(worker, e, contactListPath, dirPath);
+            List<User> users = GetUserListCsvAdapter(worker, e, usersPath, dirPath);
+            List<User> usersAndContactList = CombineUsersAndBuddyList(worker, e, contactList, users);
+            var timingsDictionary = Engine.Delete(worker, e, usersAndContactList, dirPath);
             return timingsDictionary;
         }
 
@@ -540,9 +607,8 @@ namespace FenvoDor
                 {
                     if (ex.Message.Equals("Buddy List size exceeds Max size restriction"))
                     {
-                        // This takes the part after the last backslash, so it expects
-                        // Windows-style paths from GetFiles.
-                        var localName = file.Substring(file.LastIndexOf("\\") + 1);
+                        // The file name alone, whichever separator GetFiles used.
+                        var localName = Path.GetFileName(file);
                         File.Move(file, OverMaxPath + "\\" + localName);
                     }
                 }
