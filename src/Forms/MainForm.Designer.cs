@@ -32,6 +32,8 @@ namespace FenvoDor.Forms
         private void InitializeComponent()
         {
             this.migrateB = new System.Windows.Forms.Button();
+            this.copyB = new System.Windows.Forms.Button();
+            this.removeB = new System.Windows.Forms.Button();
             this.clearListsB = new System.Windows.Forms.Button();
             this.clearLogB = new System.Windows.Forms.Button();
             this.statusL = new System.Windows.Forms.Label();
@@ -48,6 +50,26 @@ namespace FenvoDor.Forms
             this.migrateB.Text = "Migrate...";
             this.migrateB.UseVisualStyleBackColor = true;
             this.migrateB.Click += new System.EventHandler(this.migrateB_Click);
+            // 
+            // copyB
+            // 
+            this.copyB.Location = new System.Drawing.Point(118, 12);
+            this.copyB.Name = "copyB";
+            this.copyB.Size = new System.Drawing.Size(130, 23);
+            this.copyB.TabIndex = 1;
+            this.copyB.Text = "Copy Contact List...";
+            this.copyB.UseVisualStyleBackColor = true;
+            this.copyB.Click += new System.EventHandler(this.copyB_Click);
+            // 
+            // removeB
+            // 
+            this.removeB.Location = new System.Drawing.Point(254, 12);
+            this.removeB.Name = "removeB";
+            this.removeB.Size = new System.Drawing.Size(110, 23);
+            this.removeB.TabIndex = 2;
+            this.removeB.Text = "Remove Contact...";
+            this.removeB.UseVisualStyleBackColor = true;
+            this.removeB.Click += new System.EventHandler(this.removeB_Click);
             // 
             // clearListsB
             // 
@@ -107,6 +129,8 @@ namespace FenvoDor.Forms
             this.Controls.Add(this.statusL);
             this.Controls.Add(this.clearLogB);
             this.Controls.Add(this.clearListsB);
+            this.Controls.Add(this.removeB);
+            this.Controls.Add(this.copyB);
             this.Controls.Add(this.migrateB);
             this.Name = "MainForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
@@ -119,6 +143,8 @@ namespace FenvoDor.Forms
         #endregion
 
         private Button migrateB;
+        private Button copyB;
+        private Button removeB;
         private Button clearListsB;
         private Button clearLogB;
         private Label statusL;

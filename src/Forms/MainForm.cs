@@ -23,6 +23,22 @@ namespace FenvoDor.Forms
             }
         }
 
+        private void copyB_Click(object sender, EventArgs e)
+        {
+            using (var form = new ContactListForm(progressUpdate, statusL, ActivityType.Append))
+            {
+                form.ShowDialog(this);
+            }
+        }
+
+        private void removeB_Click(object sender, EventArgs e)
+        {
+            using (var form = new ContactListForm(progressUpdate, statusL, ActivityType.Delete))
+            {
+                form.ShowDialog(this);
+            }
+        }
+
         private void clearListsB_Click(object sender, EventArgs e)
         {
             using (var form = new ClearContactListsForm(progressUpdate, statusL))
