@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Xml;
 using FenvoDor;
 using Microsoft.Exchange.WebServices.Data;
 using ProgressUpdateControl;
