@@ -33,8 +33,11 @@ namespace FenvoDor
                     Subject = "Results of Instant Contact Manager " + DateTime.Now.ToShortDateString(),
                     SubjectEncoding = Encoding.UTF8,
                 };
-                StreamReader sr = new StreamReader(ConfigurationManager.AppSettings["EmailMessageFormatFile"]);
-                string mailMessage = sr.ReadToEnd();
+                string mailMessage;
+                using (StreamReader sr = new StreamReader(ConfigurationManager.AppSettings["EmailMessageFormatFile"]))
+                {
+                    mailMessage = sr.ReadToEnd();
+                }
                 message.Body = FormatEmailMessage(mailMessage, errors);
                 message.BodyEncoding = Encoding.UTF8;
 

@@ -391,6 +391,13 @@ namespace FenvoDor
         /// </summary>
         private static void AttemptSavingContactsAsBatch(Folder quickContactsFolder, List<Contact> unsavedContacts)
         {
+            // Creating items from an empty collection throws, so a group with no contacts is
+            // saved without this call.
+            if (!unsavedContacts.Any())
+            {
+                return;
+            }
+
             DateTime Start = DateTime.Now;
             ServiceResponseCollection<ServiceResponse> responses = _service.CreateItems(unsavedContacts, quickContactsFolder.Id, null,
                                                                           null);
@@ -426,8 +433,12 @@ namespace FenvoDor
                 contactIndex++;
             }
 
+            if (!tryAddAgain.Any())
+            {
+                return;
+            }
+
             Start = DateTime.Now;
-            // This retry runs even when the list is empty.
             responses = _service.CreateItems(tryAddAgain, quickContactsFolder.Id, null,
                                              null);
             End = DateTime.Now;
@@ -511,14 +522,18 @@ namespace FenvoDor
                 }
                 catch (Exception e)
                 {
-                    // Only request failures get one retry after 30 seconds. Other exceptions are
-                    // ignored, and an exception from the retry propagates to the caller.
+                    // Only request failures get one retry after 30 seconds. Other exceptions, and
+                    // an exception from the retry, propagate to the caller.
                     if (e is ServiceRequestException)
                     {
                         Log.Error("Exception " + e.Message, e);
                         Log.Debug("Waiting 30 seconds before retrying");
                         Thread.Sleep(30000);
                         SoftDeleteFolder(quickContactsFolder, "Quick Contacts", user);
+                    }
+                    else
+                    {
+                        throw;
                     }
                 }
 
@@ -535,10 +550,13 @@ namespace FenvoDor
                         Thread.Sleep(30000);
                         SoftDeleteFolder(HiddenFolder, "hidden", user);
                     }
+                    else
+                    {
+                        throw;
+                    }
                 }
 
-                // True is returned once the hidden folder is found, regardless of how emptying
-                // went.
+                // True is returned once both folders are emptied.
                 return true;
             }
 
@@ -560,6 +578,7 @@ namespace FenvoDor
         public static bool DeleteContact(string user, BuddyEntry contactToRemove)
         {
             _service.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, user);
+            _service.HttpHeaders["X-AnchorMailbox"] = user;
 
             // Only the first User.MaxContactCount items of the Contacts folder itself are checked;
             // subfolders are not searched.

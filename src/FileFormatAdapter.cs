@@ -11,8 +11,8 @@ namespace FenvoDor
 {
     /// <summary>
     /// Shared state for one run of a migrate, append or delete: Common sets the licence count and
-    /// output folders, and the Create methods collect users without email. Nothing here is reset
-    /// between runs, so NoEmails keeps growing across runs in the same process.
+    /// output folders, and the Create methods collect users without email. Common clears NoEmails
+    /// at the start of each run.
     /// </summary>
     internal static class FileFormatAdapter
     {
@@ -60,9 +60,8 @@ namespace FenvoDor
                 Email.SendEmailNotification(ProgressUpdateControl.ProgressUpdate.Errors);
             }
 
-            // FileMode.OpenOrCreate does not truncate. A shorter list leaves the tail of the
-            // previous file in place.
-            using (var file = new StreamWriter(new FileStream("logs\\noEmails.txt", FileMode.OpenOrCreate)))
+            // FileMode.Create truncates, so the file holds only this run's list.
+            using (var file = new StreamWriter(new FileStream("logs\\noEmails.txt", FileMode.Create)))
             {
                 foreach (var item in NoEmails)
                 {
@@ -74,7 +73,7 @@ namespace FenvoDor
             // average below.
             if (timings.Keys.Count > 0)
             {
-                using (var timingsFile = new StreamWriter(new FileStream("logs\\timings.txt", FileMode.OpenOrCreate)))
+                using (var timingsFile = new StreamWriter(new FileStream("logs\\timings.txt", FileMode.Create)))
                 {
                     timingsFile.WriteLine("Total Entries =" + timings.Keys.Count);
                     // Summing as decimal keeps the totals exact to the printed precision. For
@@ -126,7 +125,7 @@ namespace FenvoDor
                 Email.SendEmailNotification(ProgressUpdateControl.ProgressUpdate.Errors);
             }
 
-            using (var file = new StreamWriter(new FileStream("logs\\noEmails.txt", FileMode.OpenOrCreate)))
+            using (var file = new StreamWriter(new FileStream("logs\\noEmails.txt", FileMode.Create)))
             {
                 foreach (var item in NoEmails)
                 {
@@ -136,7 +135,7 @@ namespace FenvoDor
 
             if (timingsDictionary.Keys.Count > 0)
             {
-                using (var timingsFile = new StreamWriter(new FileStream("logs\\timings.txt", FileMode.OpenOrCreate)))
+                using (var timingsFile = new StreamWriter(new FileStream("logs\\timings.txt", FileMode.Create)))
                 {
                     timingsFile.WriteLine("Total Entries =" + timingsDictionary.Keys.Count);
                     timingsFile.WriteLine("Total Time =" + timingsDictionary.Values.Sum(t => (decimal)t.TotalSeconds) + " seconds");
@@ -185,7 +184,7 @@ namespace FenvoDor
                 Email.SendEmailNotification(ProgressUpdateControl.ProgressUpdate.Errors);
             }
 
-            using (var file = new StreamWriter(new FileStream("logs\\noEmails.txt", FileMode.OpenOrCreate)))
+            using (var file = new StreamWriter(new FileStream("logs\\noEmails.txt", FileMode.Create)))
             {
                 foreach (var item in NoEmails)
                 {
@@ -195,7 +194,7 @@ namespace FenvoDor
 
             if (timingsDictionary.Keys.Count > 0)
             {
-                using (var timingsFile = new StreamWriter(new FileStream("logs\\timings.txt", FileMode.OpenOrCreate)))
+                using (var timingsFile = new StreamWriter(new FileStream("logs\\timings.txt", FileMode.Create)))
                 {
                     timingsFile.WriteLine("Total Entries =" + timingsDictionary.Keys.Count);
                     timingsFile.WriteLine("Total Time =" + timingsDictionary.Values.Sum(t => (decimal)t.TotalSeconds) + " seconds");
@@ -243,7 +242,7 @@ namespace FenvoDor
                 Email.SendEmailNotification(ProgressUpdateControl.ProgressUpdate.Errors);
             }
 
-            using (var file = new StreamWriter(new FileStream("logs\\noEmails.txt", FileMode.OpenOrCreate)))
+            using (var file = new StreamWriter(new FileStream("logs\\noEmails.txt", FileMode.Create)))
             {
                 foreach (var item in NoEmails)
                 {
@@ -253,7 +252,7 @@ namespace FenvoDor
 
             if (timingsDictionary.Keys.Count > 0)
             {
-                using (var timingsFile = new StreamWriter(new FileStream("logs\\timings.txt", FileMode.OpenOrCreate)))
+                using (var timingsFile = new StreamWriter(new FileStream("logs\\timings.txt", FileMode.Create)))
                 {
                     timingsFile.WriteLine("Total Entries =" + timingsDictionary.Keys.Count);
                     timingsFile.WriteLine("Total Time =" + timingsDictionary.Values.Sum(t => (decimal)t.TotalSeconds) + " seconds");
@@ -307,6 +306,7 @@ namespace FenvoDor
                 return false;
             }
 
+            NoEmails.Clear();
             worker.ReportProgress(0, new ProgressUpdateControl.Msg { InitializeProgressControl = true });
             FailPath = Util.CreateOutputFolder(selectedPath, "Failures");
             SuccessPath = Util.CreateOutputFolder(selectedPath, "Converted");
@@ -363,8 +363,7 @@ namespace FenvoDor
                 e.Cancel = true;
                 return new User();
             }
-            // If reading the file fails, lines stays null. CreateBuddyListCsv then throws on
-            // lines.Count, and that exception lands in the catch below as a size failure.
+            // If reading the file fails, the failure is reported and null is returned.
             List<string> lines = null;
             try
             {
@@ -375,6 +374,7 @@ namespace FenvoDor
                 Log.Fatal("Bad csv encountered - " + file);
                 Log.Fatal("Exception in " + ex.TargetSite.Name, ex);
                 ReportFailure(worker, "Bad csv encountered " + ex.GetType() + "- " + file);
+                return null;
             }
             try
             {
@@ -382,10 +382,8 @@ namespace FenvoDor
                 if (user == null)
                 {
                     ReportFailure(worker, "Failed to create buddylist for " + file);
-                    // The failure path mirrors the source path by swapping the selected folder for
-                    // FailPath. This only relocates the file if buddyListPath starts with
-                    // selectedPath.
-                    var failPath = buddyListPath.Replace(selectedPath, FailPath);
+                    // The file goes into FailPath, wherever it was picked from.
+                    var failPath = FailPath + "\\" + file;
                     try
                     {
                         File.Move(buddyListPath, failPath);
@@ -413,7 +411,14 @@ namespace FenvoDor
                 // exceptions are still reported with the size message.
                 if (ex.Message.Equals("Buddy List size exceeds Max size restriction"))
                 {
-                    File.Move(buddyListPath, OverMaxPath + "\\" + file);
+                    try
+                    {
+                        File.Move(buddyListPath, OverMaxPath + "\\" + file);
+                    }
+                    catch (Exception moveEx)
+                    {
+                        Log.Error("Exception in " + moveEx.TargetSite.Name, moveEx);
+                    }
                 }
                 ReportFailure(worker, "Buddy List size exceeds Max size restriction");
                 return null;
@@ -514,7 +519,7 @@ namespace FenvoDor
 
         /// <summary>
         /// Every user gets the same List instance, so a change to one user's BuddyList is seen by
-        /// all of them. If buddyList is null, this throws on the first user.
+        /// all of them. If buddyList is null, each user gets a null BuddyList and fails.
         /// </summary>
         public static List<User> CombineUsersAndBuddyList(BackgroundWorker worker, DoWorkEventArgs e, User buddyList, List<User> usersToAppend)
         {
@@ -526,7 +531,7 @@ namespace FenvoDor
 
             foreach (var user in usersToAppend)
             {
-                user.BuddyList = buddyList.BuddyList;
+                user.BuddyList = buddyList?.BuddyList;
             }
             return usersToAppend;
         }
@@ -609,7 +614,19 @@ namespace FenvoDor
                     {
                         // The file name alone, whichever separator GetFiles used.
                         var localName = Path.GetFileName(file);
-                        File.Move(file, OverMaxPath + "\\" + localName);
+                        try
+                        {
+                            File.Move(file, OverMaxPath + "\\" + localName);
+                        }
+                        catch (Exception moveEx)
+                        {
+                            Log.Error("Exception in " + moveEx.TargetSite.Name, moveEx);
+                        }
+                    }
+                    else
+                    {
+                        Log.Error("Exception in " + ex.TargetSite.Name, ex);
+                        ReportFailure(worker, "Failed to create buddylist for " + Path.GetFileName(file));
                     }
                 }
             }

@@ -133,11 +133,11 @@ namespace FenvoDor
                     buddyList.Add(new Group("", new BuddyEntry(email)));
                 }
             }
-            // The limit is checked against the number of groups, not the number of contacts. A
-            // single group of 1000 passes a limit of 250.
-            if (buddyList.Count > MaxContactCount)
+            // The limit is checked against the number of contacts in all groups.
+            var contactCount = buddyList.Sum(g => g.GroupUsers.Count);
+            if (contactCount > MaxContactCount)
             {
-                Log.FatalFormat("User {0} has more contacts than the allowed limit on the Lync Server: {1} contacts, limit is {2}", Name, buddyList.Count, MaxContactCount);
+                Log.FatalFormat("User {0} has more contacts than the allowed limit on the Lync Server: {1} contacts, limit is {2}", Name, contactCount, MaxContactCount);
                 // The adapters match this exact message text to send the file to the over-max
                 // folder.
                 throw new Exception("Buddy List size exceeds Max size restriction");
@@ -160,9 +160,10 @@ namespace FenvoDor
                 }
                 buddyList.Add(new Group(g));
             }
-            if (buddyList.Count > MaxContactCount)
+            var contactCount = buddyList.Sum(g => g.GroupUsers.Count);
+            if (contactCount > MaxContactCount)
             {
-                Log.FatalFormat("User {0} has more contacts than the allowed limit on the Lync Server: {1} contacts, limit is {2}", Name, buddyList.Count, MaxContactCount);
+                Log.FatalFormat("User {0} has more contacts than the allowed limit on the Lync Server: {1} contacts, limit is {2}", Name, contactCount, MaxContactCount);
                 throw new Exception("Buddy List size exceeds Max size restriction");
             }
             return buddyList;

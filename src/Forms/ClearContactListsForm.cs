@@ -142,6 +142,7 @@ namespace FenvoDor.Forms
         private void filePathTB_TextChanged(object sender, EventArgs e)
         {
             string filePath = this.filePathTB.Text;
+            _usersListPath = filePath;
 
             if (!filePath.ToLowerInvariant().EndsWith(".csv"))
             {

@@ -117,6 +117,8 @@ namespace FenvoDor.Forms
             {
                 if (!backgroundWorker1.IsBusy)
                 {
+                    _contactListPath = this.contactListTB.Text;
+                    _usersListPath = this.filePathTB.Text;
                     backgroundWorker1.RunWorkerAsync();
                 }
             }

@@ -70,13 +70,11 @@ namespace FenvoDor.Forms
         {
             while (LogWatching)
             {
-                var events = Logger.GetEvents();
+                // Taking and clearing the events in one call keeps any logged meanwhile.
+                var events = Logger.PopAllEvents();
 
                 if (events != null && events.Length != 0)
                 {
-                    // Clearing after the read can drop any events logged between GetEvents and
-                    // Clear.
-                    Logger.Clear();
                     foreach (var e in events)
                     {
                         var msg = e.LoggerName + ": " + e.RenderedMessage;
@@ -91,9 +89,9 @@ namespace FenvoDor.Forms
                                 if (_mTxtDebugConsole.InvokeRequired)
                                 {
                                     var d = new SetTextCallback(SetText);
-                                    // Invoke blocks the watcher until the UI thread appends; a UI
-                                    // thread stuck in Join here would deadlock on close.
-                                    Invoke(d, new object[] { msg });
+                                    // BeginInvoke does not wait for the UI thread, which may be
+                                    // waiting in Join for this thread on close.
+                                    BeginInvoke(d, new object[] { msg });
                                 }
                                 else
                                 {

@@ -34,10 +34,9 @@ namespace FenvoDor.Forms
         }
 
         /// <summary>
-        /// Static, so the chosen folder is shared by every instance of this form and survives
-        /// reopening it.
+        /// The folder shown in the text box, browsed or typed.
         /// </summary>
-        private static string _selectedPath;
+        private string _selectedPath;
 
         private ProgressUpdate2 _progressUpdate;
         private Label _statusL;
@@ -48,8 +47,6 @@ namespace FenvoDor.Forms
         private void ShowXMLFolderDialog(object sender, EventArgs e)
         {
             if (folderBrowserDialog1.ShowDialog() != DialogResult.OK) return;
-            // Only the browse dialog sets this path; typing into the text box updates the count
-            // but not the folder that is migrated.
             _selectedPath = folderBrowserDialog1.SelectedPath;
             folderTB.Text = _selectedPath;
         }
@@ -81,8 +78,7 @@ namespace FenvoDor.Forms
         {
             var w = sender as BackgroundWorker;
             // The worker, its event args and the path are handed on so the adapter can report
-            // progress and honour cancellation; the path can still be null if no folder was
-            // browsed.
+            // progress and honour cancellation; the path is null if no folder was given.
             FileFormatAdapter.MigrateFromST(w, e, _selectedPath);
         }
 
@@ -124,6 +120,7 @@ namespace FenvoDor.Forms
         private void folderTB_TextChanged(object sender, EventArgs e)
         {
             var filePath = folderTB.Text;
+            _selectedPath = filePath;
             ReCalculateUsersFound(filePath);
         }
 

@@ -67,6 +67,10 @@ namespace Microsoft.Exchange.WebServices.Data
         public ServiceResponseCollection<ServiceResponse> CreateItems(IEnumerable<Item> items, FolderId parentFolderId,
             MessageDisposition? messageDisposition, SendInvitationsMode? sendInvitationsMode)
         {
+            if (!items.Any())
+            {
+                throw new ArgumentException("The collection is empty.", "items");
+            }
             return SaveItems("CreateItems", items, parentFolderId);
         }
 

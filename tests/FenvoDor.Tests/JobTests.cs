@@ -15,9 +15,10 @@ namespace FenvoDor.Tests
         {
             var worker = BeginBehindLicence(out var dir);
             var ann = Address("ann");
-            WriteExport(Path.Combine(dir, "ann.xml"), ann, "SUCCESS", "Team:bob@example.com,cy@example.com", "Friends:dee@example.com");
+            WriteExport(Path.Combine(dir, "ann.xml"), ann, "SUCCESS", "Team:bob@example.com,cy@example.com", "Friends:dee@example.com", "Empty:");
             WriteExport(Path.Combine(dir, "bad.xml"), Address("bad"), "FAILURE", "Team:bob@example.com");
             WriteExport(Path.Combine(dir, "nomail.xml"), "email not found", "SUCCESS", "Team:bob@example.com");
+            File.WriteAllText(Path.Combine(dir, "noname.xml"), "<BuddyListExport><requestStatus>SUCCESS</requestStatus></BuddyListExport>");
 
             FileFormatAdapter.XmlMigrate(worker, Args, dir);
 
@@ -25,10 +26,10 @@ namespace FenvoDor.Tests
             Assert.True(File.Exists(Path.Combine(dir, "Failures", "bad.xml")));
             Assert.True(File.Exists(Path.Combine(dir, "Failures", "nomail.xml")));
             var mailbox = Mailbox(ann);
-            Assert.Equal("bob@example.com cy@example.com Team(2) dee@example.com Friends(1)",
+            Assert.Equal("bob@example.com cy@example.com Team(2) dee@example.com Friends(1) Empty(0)",
                 Contents(mailbox, WellKnownFolderName.QuickContacts));
-            Assert.Equal("Team(2) Friends(1)", Contents(mailbox, HiddenFolder(mailbox).Id));
-            Assert.Equal(3, ProgressUpdate.Errors.GetElementsByTagName("Error").Count);
+            Assert.Equal("Team(2) Friends(1) Empty(0)", Contents(mailbox, HiddenFolder(mailbox).Id));
+            Assert.Equal(4, ProgressUpdate.Errors.GetElementsByTagName("Error").Count);
         }
 
         [Fact]
@@ -51,12 +52,12 @@ namespace FenvoDor.Tests
         {
             var worker = BeginBehindLicence(out var dir);
             var fay = Address("fay");
-            WriteExport(Path.Combine(dir, "fay.xml"), fay, "SUCCESS", "Team:bob@example.com,bad one,cy@example.com,null");
+            WriteExport(Path.Combine(dir, "fay.xml"), fay, "SUCCESS", "Team:bad one,bob@example.com,null");
 
             FileFormatAdapter.XmlMigrate(worker, Args, dir);
 
             var mailbox = Mailbox(fay);
-            Assert.Equal("bob@example.com cy@example.com Team(2)", Contents(mailbox, WellKnownFolderName.QuickContacts));
+            Assert.Equal("bob@example.com Team(1)", Contents(mailbox, WellKnownFolderName.QuickContacts));
             Assert.True(File.Exists(Path.Combine(dir, "Converted", "fay.xml")));
         }
 
@@ -65,11 +66,13 @@ namespace FenvoDor.Tests
         {
             var worker = BeginBehindLicence(out var dir);
             WriteExport(Path.Combine(dir, "big.xml"), Address("big"), "SUCCESS", "A:a@example.com", "B:b@example.com", "C:c@example.com", "D:d@example.com");
+            WriteExport(Path.Combine(dir, "crowd.xml"), Address("crowd"), "SUCCESS", "A:a@example.com,b@example.com,c@example.com,d@example.com");
             WriteExport(Path.Combine(dir, "small.xml"), Address("small"), "SUCCESS", "A:a@example.com");
 
             FileFormatAdapter.XmlMigrate(worker, Args, dir);
 
             Assert.True(File.Exists(Path.Combine(dir, "over3", "big.xml")));
+            Assert.True(File.Exists(Path.Combine(dir, "over3", "crowd.xml")));
             Assert.True(File.Exists(Path.Combine(dir, "Converted", "small.xml")));
         }
 
@@ -95,7 +98,7 @@ namespace FenvoDor.Tests
         {
             var worker = BeginBehindLicence(out var dir);
             var users = new[] {Address("ida"), Address("jon")};
-            File.WriteAllLines(Path.Combine(dir, "list.csv"), new[] {"Team,bob@example.com", "Friends,dee@example.com", "Team,cy@example.com", "solo@example.com"});
+            File.WriteAllLines(Path.Combine(dir, "list.csv"), new[] {"Team,bob@example.com", "solo@example.com", "Team,cy@example.com"});
             File.WriteAllLines(Path.Combine(dir, "users.csv"), users.Select(u => "User," + u));
 
             FileFormatAdapter.CsvAppend(worker, Args, Path.Combine(dir, "list.csv"), Path.Combine(dir, "users.csv"), dir);
@@ -103,11 +106,26 @@ namespace FenvoDor.Tests
             foreach (var user in users)
             {
                 var mailbox = Mailbox(user);
-                Assert.Equal("bob@example.com cy@example.com Team(2) dee@example.com Friends(1) solo@example.com (1)",
+                Assert.Equal("bob@example.com cy@example.com Team(2) solo@example.com (1)",
                     Contents(mailbox, WellKnownFolderName.QuickContacts));
-                Assert.Equal("Team(2) Friends(1) (1)", Contents(mailbox, HiddenFolder(mailbox).Id));
+                Assert.Equal("Team(2) (1)", Contents(mailbox, HiddenFolder(mailbox).Id));
             }
             Assert.True(File.Exists(Path.Combine(dir, "Converted", "users.csv")));
+        }
+
+        [Fact]
+        public void CopyFailsEachUserWhenTheContactListIsOverTheContactLimit()
+        {
+            var worker = BeginBehindLicence(out var dir);
+            var mae = Address("mae");
+            File.WriteAllLines(Path.Combine(dir, "list.csv"), new[] {"Team,a@example.com", "Team,b@example.com", "Team,c@example.com", "Team,d@example.com"});
+            File.WriteAllLines(Path.Combine(dir, "users.csv"), new[] {"Mae," + mae});
+
+            FileFormatAdapter.CsvAppend(worker, Args, Path.Combine(dir, "list.csv"), Path.Combine(dir, "users.csv"), dir);
+
+            Assert.True(File.Exists(Path.Combine(dir, "over3", "list.csv")));
+            Assert.True(File.Exists(Path.Combine(dir, "Failures", "users.csv")));
+            Assert.Empty(Items(Mailbox(mae), WellKnownFolderName.QuickContacts));
         }
 
         [Fact]

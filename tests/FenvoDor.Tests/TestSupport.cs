@@ -47,13 +47,13 @@ namespace FenvoDor.Tests
         }
 
         /// <summary>
-        /// An ST buddy-list export; each group is "name:member,member".
+        /// An ST buddy-list export; each group is "name:member,member", or "name:" for none.
         /// </summary>
         public static void WriteExport(string path, string email, string status, params string[] groups)
         {
             var groupXml = groups.Select(g => g.Split(':')).Select(g =>
                 "<Group><GroupName>" + g[0] + "</GroupName><GroupType>Private</GroupType>" +
-                string.Concat(g[1].Split(',').Select(m =>
+                string.Concat(g[1].Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries).Select(m =>
                     "<User><UserEmailAddress>" + m + "</UserEmailAddress><UserType>0</UserType><UserSTUserID>" + m +
                     "</UserSTUserID></User>")) + "</Group>");
             File.WriteAllText(path,
