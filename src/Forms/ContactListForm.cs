@@ -142,7 +142,7 @@ namespace FenvoDor.Forms
             if (e.UserState != null)
             {
                 Msg m = e.UserState as Msg;
-                if ((object)m != null)
+                if (m != null)
                 {
                     if (!string.IsNullOrEmpty(m.Status))
                     {
