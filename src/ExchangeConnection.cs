@@ -250,14 +250,13 @@ namespace FenvoDor
                     var searchFilterCollection = new SearchFilter.SearchFilterCollection(LogicalOperator.And);
                     searchFilterCollection.Add(classSearch);
                     searchFilterCollection.Add(groupName);
-                    var searchFilters = searchFilterCollection;
 
                     ContactGroup hiddenGroup;
                     var hiddenGroupExisted = false;
                     if (!hiddenFolderCreated)
                     {
                         Start = DateTime.Now;
-                        var foundHiddenItems = _service.FindItems(HiddenFolder.Id, searchFilters, view);
+                        var foundHiddenItems = _service.FindItems(HiddenFolder.Id, searchFilterCollection, view);
                         End = DateTime.Now;
                         Log.DebugFormat("Finding group {0} in hidden folder timespan: {1}", group.GroupName, (End - Start));
 
@@ -279,7 +278,7 @@ namespace FenvoDor
                     }
 
                     Start = DateTime.Now;
-                    var foundQcItems = _service.FindItems(quickContactsFolder.Id, searchFilters, view);
+                    var foundQcItems = _service.FindItems(quickContactsFolder.Id, searchFilterCollection, view);
                     End = DateTime.Now;
                     Log.DebugFormat("Finding group {0} in QuickContacts timespan: {1}", group.GroupName, (End - Start));
 

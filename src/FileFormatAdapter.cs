@@ -42,16 +42,13 @@ namespace FenvoDor
             if (!Common(worker, e, selectedPath))
                 return false;
 
-            // This empty dictionary is replaced by the result of XmlMigrate. It only exists so the
-            // cancel check can return before any work is done.
-            var timings = new Dictionary<string, TimeSpan>();
             if (worker.CancellationPending)
             {
                 e.Cancel = true;
                 return false;
             }
 
-            timings = XmlMigrate(worker, e, selectedPath);
+            var timings = XmlMigrate(worker, e, selectedPath);
 
             // Reads the EnableEmail setting. If that key is missing, ToUpperInvariant throws on
             // null, so the key must be present in configuration.
@@ -111,14 +108,13 @@ namespace FenvoDor
             if (!Common(worker, e, dir))
                 return false;
 
-            var timingsDictionary = new Dictionary<string, TimeSpan>();
             if (worker.CancellationPending)
             {
                 e.Cancel = true;
                 return false;
             }
 
-            timingsDictionary = CsvAppend(worker, e, buddyListFullPath, usersToAppendFullPath, dir);
+            var timingsDictionary = CsvAppend(worker, e, buddyListFullPath, usersToAppendFullPath, dir);
 
             if (System.Configuration.ConfigurationManager.AppSettings["EnableEmail"].ToUpperInvariant() == "TRUE")
             {
@@ -170,14 +166,13 @@ namespace FenvoDor
             if (!Common(worker, e, dir))
                 return false;
 
-            var timingsDictionary = new Dictionary<string, TimeSpan>();
             if (worker.CancellationPending)
             {
                 e.Cancel = true;
                 return false;
             }
 
-            timingsDictionary = CsvDeleteAll(worker, e, usersToDeletePath, dir);
+            var timingsDictionary = CsvDeleteAll(worker, e, usersToDeletePath, dir);
 
             if (System.Configuration.ConfigurationManager.AppSettings["EnableEmail"].ToUpperInvariant() == "TRUE")
             {
@@ -228,14 +223,13 @@ namespace FenvoDor
             if (!Common(worker, e, dir))
                 return false;
 
-            var timingsDictionary = new Dictionary<string, TimeSpan>();
             if (worker.CancellationPending)
             {
                 e.Cancel = true;
                 return false;
             }
 
-            timingsDictionary = CsvDelete(worker, e, contactListFullPath, usersFullPath, dir);
+            var timingsDictionary = CsvDelete(worker, e, contactListFullPath, usersFullPath, dir);
 
             if (System.Configuration.ConfigurationManager.AppSettings["EnableEmail"].ToUpperInvariant() == "TRUE")
             {
@@ -320,8 +314,7 @@ namespace FenvoDor
         public static Dictionary<string, TimeSpan> XmlMigrate(BackgroundWorker worker, DoWorkEventArgs e, string dirPath)
         {
             var users = XMLAdapter(worker, e, dirPath);
-            var timingsDictionary = Engine.Migrate(worker, e, users, dirPath);
-            return timingsDictionary;
+            return Engine.Migrate(worker, e, users, dirPath);
         }
 
         public static Dictionary<string, TimeSpan> CsvAppend(BackgroundWorker worker, DoWorkEventArgs e, string buddyListPath, string usersToUpdatePath, string dirPath)
@@ -329,15 +322,13 @@ namespace FenvoDor
             User buddyList = GetBuddyListCsvAdapter(worker, e, buddyListPath, dirPath);
             List<User> users = GetUserListCsvAdapter(worker, e, usersToUpdatePath, dirPath);
             List<User> usersAndBuddyList = CombineUsersAndBuddyList(worker, e, buddyList, users);
-            var timingsDictionary = Engine.Append(worker, e, usersAndBuddyList, dirPath);
-            return timingsDictionary;
+            return Engine.Append(worker, e, usersAndBuddyList, dirPath);
         }
 
         public static Dictionary<string, TimeSpan> CsvDeleteAll(BackgroundWorker worker, DoWorkEventArgs e, string userPath, string dirPath)
         {
             List<User> users = GetUserListCsvAdapter(worker, e, userPath, dirPath);
-            var timingsDictionary = Engine.DeleteAll(worker, e, users, dirPath);
-            return timingsDictionary;
+            return Engine.DeleteAll(worker, e, users, dirPath);
         }
 
         public static Dictionary<string, TimeSpan> CsvDelete(BackgroundWorker worker, DoWorkEventArgs e, string contactListPath, string usersPath, string dirPath)
@@ -345,8 +336,7 @@ namespace FenvoDor
             User contactList = GetBuddyListCsvAdapter(worker, e, contactListPath, dirPath);
             List<User> users = GetUserListCsvAdapter(worker, e, usersPath, dirPath);
             List<User> usersAndContactList = CombineUsersAndBuddyList(worker, e, contactList, users);
-            var timingsDictionary = Engine.Delete(worker, e, usersAndContactList, dirPath);
-            return timingsDictionary;
+            return Engine.Delete(worker, e, usersAndContactList, dirPath);
         }
 
         /// <summary>
