@@ -19,7 +19,7 @@ namespace FenvoDor
         {
             var resultTimes = new Dictionary<string, TimeSpan>();
 
-            var failpath = "";
+            var destinationPath = "";
             string oldpath = users.FirstOrDefault().FileName;
             int resultLevel = 1;
 
@@ -45,7 +45,7 @@ namespace FenvoDor
                         if (resultLevel < 3)
                         {
                             resultLevel = 3;
-                            failpath = user.FileName.Replace(selectedPath, FileFormatAdapter.FailPath);
+                            destinationPath = user.FileName.Replace(selectedPath, FileFormatAdapter.FailPath);
                         }
                         break;
 
@@ -54,7 +54,7 @@ namespace FenvoDor
                         if (resultLevel < 2)
                         {
                             resultLevel = 2;
-                            failpath = user.FileName.Replace(selectedPath, FileFormatAdapter.PartialPath);
+                            destinationPath = user.FileName.Replace(selectedPath, FileFormatAdapter.PartialPath);
                         }
                         break;
 
@@ -63,7 +63,7 @@ namespace FenvoDor
                         worker.ReportProgress(0, new Msg() { UserFinished = user.Email });
                         if (resultLevel == 1)
                         {
-                            failpath = user.FileName.Replace(selectedPath, FileFormatAdapter.SuccessPath);
+                            destinationPath = user.FileName.Replace(selectedPath, FileFormatAdapter.SuccessPath);
                         }
                         break;
 
@@ -81,7 +81,7 @@ namespace FenvoDor
 
             try
             {
-                File.Move(oldpath, failpath);
+                File.Move(oldpath, destinationPath);
             }
             catch (Exception ex)
             {
@@ -112,24 +112,24 @@ namespace FenvoDor
 
                 Log.InfoFormat("Migrating Buddy List for {0}", user.Email);
 
-                string failpath;
+                string destinationPath;
 
                 switch (user.AppendBuddyList(worker, e))
                 {
                     case ConversionResult.Failure:
                         ReportFailure(worker, "Failed to create buddylist for " + user.Email);
-                        failpath = user.FileName.Replace(selectedPath, FileFormatAdapter.FailPath);
+                        destinationPath = user.FileName.Replace(selectedPath, FileFormatAdapter.FailPath);
                         break;
 
                     case ConversionResult.Success:
                         Log.Warn("Successfully created " + user.Email);
                         worker.ReportProgress(0, new Msg() { UserFinished = user.Email });
-                        failpath = user.FileName.Replace(selectedPath, FileFormatAdapter.SuccessPath);
+                        destinationPath = user.FileName.Replace(selectedPath, FileFormatAdapter.SuccessPath);
                         break;
 
                     case ConversionResult.Partial:
                         ReportFailure(worker, "Partially create buddylist for " + user.Email);
-                        failpath = user.FileName.Replace(selectedPath, FileFormatAdapter.PartialPath);
+                        destinationPath = user.FileName.Replace(selectedPath, FileFormatAdapter.PartialPath);
                         break;
 
                     default:
@@ -144,7 +144,7 @@ namespace FenvoDor
 
                 try
                 {
-                    File.Move(user.FileName, failpath);
+                    File.Move(user.FileName, destinationPath);
                 }
                 catch (Exception ex)
                 {
@@ -162,7 +162,7 @@ namespace FenvoDor
         {
             var resultTimes = new Dictionary<string, TimeSpan>();
 
-            var failpath = "";
+            var destinationPath = "";
             string oldpath = users.FirstOrDefault().FileName;
             int resultLevel = 1;
 
@@ -186,7 +186,7 @@ namespace FenvoDor
                         if (resultLevel < 3)
                         {
                             resultLevel = 3;
-                            failpath = user.FileName.Replace(selectedPath, FileFormatAdapter.FailPath);
+                            destinationPath = user.FileName.Replace(selectedPath, FileFormatAdapter.FailPath);
                         }
                         break;
 
@@ -194,7 +194,7 @@ namespace FenvoDor
                         if (resultLevel < 2)
                         {
                             resultLevel = 2;
-                            failpath = user.FileName.Replace(selectedPath, FileFormatAdapter.PartialPath);
+                            destinationPath = user.FileName.Replace(selectedPath, FileFormatAdapter.PartialPath);
                         }
                         break;
 
@@ -203,7 +203,7 @@ namespace FenvoDor
                         worker.ReportProgress(0, new Msg() { UserFinished = user.Email });
                         if (resultLevel == 1)
                         {
-                            failpath = user.FileName.Replace(selectedPath, FileFormatAdapter.SuccessPath);
+                            destinationPath = user.FileName.Replace(selectedPath, FileFormatAdapter.SuccessPath);
                         }
                         break;
 
@@ -221,7 +221,7 @@ namespace FenvoDor
 
             try
             {
-                File.Move(oldpath, failpath);
+                File.Move(oldpath, destinationPath);
             }
             catch (Exception ex)
             {
@@ -250,22 +250,22 @@ namespace FenvoDor
                 DateTime uStart = DateTime.Now;
                 worker.ReportProgress(0, new Msg() { CurrentUser = user.Name + " " + user.STID });
 
-                string failpath;
+                string destinationPath;
                 switch (user.DeleteContact(worker))
                 {
                     case ConversionResult.Failure:
                         ReportFailure(worker, "Failed to delete contact for " + user.Email);
-                        failpath = user.FileName.Replace(selectedPath, FileFormatAdapter.FailPath);
+                        destinationPath = user.FileName.Replace(selectedPath, FileFormatAdapter.FailPath);
                         break;
 
                     case ConversionResult.Success:
                         Log.Warn("Successfully deleted contact for " + user.Email);
                         worker.ReportProgress(0, new Msg() { UserFinished = user.Email });
-                        failpath = user.FileName.Replace(selectedPath, FileFormatAdapter.SuccessPath);
+                        destinationPath = user.FileName.Replace(selectedPath, FileFormatAdapter.SuccessPath);
                         break;
 
                     case ConversionResult.Partial:
-                        failpath = user.FileName.Replace(selectedPath, FileFormatAdapter.PartialPath);
+                        destinationPath = user.FileName.Replace(selectedPath, FileFormatAdapter.PartialPath);
                         break;
 
                     default:
@@ -281,7 +281,7 @@ namespace FenvoDor
 
                 try
                 {
-                    File.Move(user.FileName, failpath);
+                    File.Move(user.FileName, destinationPath);
                 }
                 catch (Exception ex)
                 {
