@@ -158,7 +158,7 @@ namespace FenvoDor
         /// folder, creating that folder if absent. Returns Success, or Partial on cancellation or
         /// any group failure.
         /// </summary>
-        public static ConversionResult UploadBuddyList(BackgroundWorker worker, DoWorkEventArgs e, User userlist)
+        public static ConversionResult UploadBuddyList(BackgroundWorker worker, DoWorkEventArgs e, User user)
         {
             var result = ConversionResult.Success;
             DateTime Start = DateTime.Now;
@@ -166,17 +166,17 @@ namespace FenvoDor
             // The single static service is re-pointed at each user in turn, so calls for two users
             // must not overlap. The anchor header is replaced rather than added twice, because
             // adding an existing key throws.
-            _service.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, userlist.Email);
+            _service.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, user.Email);
             if (!_service.HttpHeaders.ContainsKey("X-AnchorMailbox"))
             {
-                _service.HttpHeaders.Add("X-AnchorMailbox", userlist.Email);
+                _service.HttpHeaders.Add("X-AnchorMailbox", user.Email);
             }
             else
             {
-                _service.HttpHeaders["X-AnchorMailbox"] = userlist.Email;
+                _service.HttpHeaders["X-AnchorMailbox"] = user.Email;
             }
             DateTime End = DateTime.Now;
-            Log.DebugFormat("Impersonating {0} timespan: {1}", userlist.Email, (End - Start));
+            Log.DebugFormat("Impersonating {0} timespan: {1}", user.Email, (End - Start));
 
             var propsetLite = new PropertySet(BasePropertySet.IdOnly);
 
@@ -184,7 +184,7 @@ namespace FenvoDor
             Start = DateTime.Now;
             var quickContactsFolder = Folder.Bind(_service, WellKnownFolderName.QuickContacts, propsetLite);
             End = DateTime.Now;
-            Log.DebugFormat("Binding to QuickContacts folder {0} timespan: {1}", userlist.Email, (End - Start));
+            Log.DebugFormat("Binding to QuickContacts folder {0} timespan: {1}", user.Email, (End - Start));
 
             var IsHiddenDl = new ExtendedPropertyDefinition(4340, MapiPropertyType.Boolean);
 
@@ -204,7 +204,7 @@ namespace FenvoDor
             // both the flag and the name is used.
             var findFolderResults = _service.FindFolders(WellKnownFolderName.Contacts, searchFilter, contactFolderView);
             End = DateTime.Now;
-            Log.DebugFormat("Finding hidden folder {0} timespan: {1}", userlist.Email, (End - Start));
+            Log.DebugFormat("Finding hidden folder {0} timespan: {1}", user.Email, (End - Start));
 
             Folder HiddenFolder;
             // A just-created folder is empty, so searching it for groups is skipped.
@@ -228,7 +228,7 @@ namespace FenvoDor
                 hiddenFolderCreated = true;
             }
 
-            foreach (Group group in userlist.BuddyList)
+            foreach (Group group in user.BuddyList)
             {
                 // Cancelling returns Partial; groups and contacts already saved for earlier groups
                 // stay in the mailbox.
@@ -323,7 +323,7 @@ namespace FenvoDor
                         {
                             // A failing entry is logged and skipped so the rest of the group is
                             // still processed.
-                            Log.DebugFormat("Failed at creating contact [stid: " + bentry.STID + ", email:" + bentry.Email + "] for user " + userlist.Name);
+                            Log.DebugFormat("Failed at creating contact [stid: " + bentry.STID + ", email:" + bentry.Email + "] for user " + user.Name);
                             Log.Error("Exception in " + ex.TargetSite.Name, ex);
                         }
                     }
