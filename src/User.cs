@@ -171,18 +171,18 @@ namespace FenvoDor
 
         public ConversionResult AppendBuddyList(BackgroundWorker worker, DoWorkEventArgs e)
         {
-            ConversionResult returnEnum;
+            ConversionResult result;
             try
             {
                 worker.ReportProgress(0, new ProgressUpdateControl.Msg { TotalContacts = BuddyList.Sum(x => x.GroupUsers.Count) });
-                returnEnum = ExchangeConnection.UploadBuddyList(worker, e, this);
+                result = ExchangeConnection.UploadBuddyList(worker, e, this);
             }
             catch (Exception ex)
             {
                 Log.Fatal("Exception in " + ex.TargetSite.Name, ex);
-                returnEnum = ConversionResult.Failure;
+                result = ConversionResult.Failure;
             }
-            return returnEnum;
+            return result;
         }
 
         public ConversionResult DeleteBuddyList()

@@ -1,7 +1,7 @@
 namespace ProgressUpdateControl
 {
     /// <summary>
-    /// One progress report from a worker. Only the members that are set are applied; the flag
+    /// One progress report from a worker. Only the members that are set are applied; statusOk
     /// given with a status says whether it is a working status (true) or an error or stop (false).
     /// </summary>
     public class Msg
@@ -12,10 +12,10 @@ namespace ProgressUpdateControl
         {
         }
 
-        public Msg(string status, bool flag)
+        public Msg(string status, bool statusOk)
         {
             Status = status;
-            _statusOk = flag;
+            _statusOk = statusOk;
         }
 
         public string Status { get; set; }
